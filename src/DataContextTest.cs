@@ -88,7 +88,8 @@ namespace Briraria.Platform.Testing
         public virtual void OneTimeTearDown()
         {
             Console.WriteLine(GetType().Name + " OneTimeTearDown");
-            DropDatabases();
+            if (DropDatabaseOnExit)
+                DropDatabases();
         }
 
         private IHost CreateHost(HbmProviderType providerType, Type serviceType, Type implementationType)

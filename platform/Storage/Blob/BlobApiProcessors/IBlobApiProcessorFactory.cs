@@ -1,0 +1,6 @@
+namespace Briraria.Platform.Storage.Blob.BlobApiProcessors
+{
+    public interface IBlobApiProcessorFactory
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Briraria.Platform.Storage.Blob
+{
+    public interface IBlobApi
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Briraria.Platform.Storage.EntityFrameworkCore.SqlServer.TvpOperations
+{
+    public enum SqlServerTvpType
+    {
+        TypeObject
+    }
+}

@@ -19,12 +19,14 @@ using Oracle.EntityFrameworkCore.Infrastructure;
 
 namespace Briraria.Platform.Testing
 {
-    public partial class DataContextTest<TServiceType, TImplementationType>
+    public partial class DataContextTest<TServiceType, TImplementationType> : IDisposable
         where TServiceType : IDbContext
         where TImplementationType : DbContext
     {
         protected readonly Dictionary<HbmProviderType, IServiceProvider> ServiceProviders =
             new Dictionary<HbmProviderType, IServiceProvider>();
+
+        private readonly List<IHost> _hosts = new List<IHost>();
 
         /// <summary>
         /// Read when each context's options are built, so a derived class has to set it before the
@@ -58,8 +60,9 @@ namespace Briraria.Platform.Testing
                 {
                     // One host per engine, each with its own container, so contexts for different
                     // engines never share registrations.
-                    ServiceProviders.Add(providerType,
-                        CreateHost(providerType, typeof(TServiceType), typeof(TImplementationType)).Services);
+                    var host = CreateHost(providerType, typeof(TServiceType), typeof(TImplementationType));
+                    _hosts.Add(host);
+                    ServiceProviders.Add(providerType, host.Services);
                 }
             }
         }
@@ -90,6 +93,15 @@ namespace Briraria.Platform.Testing
             Console.WriteLine(GetType().Name + " OneTimeTearDown");
             if (DropDatabaseOnExit)
                 DropDatabases();
+        }
+
+        /// <summary>
+        /// Disposes the hosts and their containers; NUnit calls it after OneTimeTearDown.
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (var host in _hosts)
+                host.Dispose();
         }
 
         private IHost CreateHost(HbmProviderType providerType, Type serviceType, Type implementationType)

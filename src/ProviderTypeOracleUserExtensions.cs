@@ -31,7 +31,7 @@ namespace Briraria.Platform.Testing
 
             // Captured before the admin credentials overwrite the builder, because these values
             // describe the user to create.
-            var useName = oracleConnectionStringBuilder.UserID;
+            var userName = oracleConnectionStringBuilder.UserID;
             var password = oracleConnectionStringBuilder.Password;
 
             var adminUserSection = configuration.GetSection("Admin");
@@ -52,7 +52,7 @@ namespace Briraria.Platform.Testing
             // disposed on return, including on failure.
             using var connection = new OracleConnection(oracleConnectionStringBuilder.ConnectionString);
             connection.Open();
-            connection.CreateUser(useName, password, schema);
+            connection.CreateUser(userName, password, schema);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace Briraria.Platform.Testing
                 configuration.GetConnectionString($"{instanceType.Namespace}:{providerType}"));
 
             // Read before the admin override replaces UserID in the builder.
-            var useName = oracleConnectionStringBuilder.UserID;
+            var userName = oracleConnectionStringBuilder.UserID;
 
             var adminUserSection = configuration.GetSection("Admin");
             var adminPasswordSection = configuration.GetSection("AdminPassword");
@@ -84,7 +84,7 @@ namespace Briraria.Platform.Testing
 
             using var connection = new OracleConnection(oracleConnectionStringBuilder.ConnectionString);
             connection.Open();
-            connection.DeleteUser(useName);
+            connection.DeleteUser(userName);
         }
     }
 }

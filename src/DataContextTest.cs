@@ -50,8 +50,7 @@ namespace Briraria.Platform.Testing
             // Only connection strings that are present and not blank enable an engine, so an
             // engine without an entry in either file is never set up or tested.
             var configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").AddJsonFile("appsettings.Development.json", optional: true).Build();
-            var providerTypes = Enum.GetValues<HbmProviderType>();
-            foreach (var providerType in providerTypes)
+            foreach (var providerType in Enum.GetValues<HbmProviderType>())
             {
                 // The key is "<context namespace>:<provider>", for example
                 // "Some.Namespace:Oracle"; the same key is read again in CreateHost.

@@ -15,8 +15,7 @@ namespace Briraria.Platform.Testing
                 // Takes the folder of one SYSTEM datafile so new tablespace files are placed
                 // beside the existing ones; this needs read access to dba_data_files.
                 cmd.CommandText = "select file_name from dba_data_files where tablespace_name='SYSTEM' and rownum < 2";
-                string location = Path.GetDirectoryName((string)cmd.ExecuteScalar());
-                return location;
+                return Path.GetDirectoryName((string)cmd.ExecuteScalar());
             }
         }
 

@@ -37,8 +37,7 @@ namespace Briraria.Platform.Testing
                 // covers every engine.
                 cb["Password"] = password;
             }
-            connectionString = cb.ConnectionString;
-            return connectionString;
+            return cb.ConnectionString;
         }
         public static DbConnectionStringBuilder GetConnectionStringBuilder(this HbmProviderType providerType, string connectionString)
         {
